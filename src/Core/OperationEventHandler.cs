@@ -1,0 +1,4 @@
+namespace System.AutoUpdate.Core
+{
+    public delegate void OperationEventHandler(object sender, OperationEventArgs args);
+}

@@ -1,0 +1,4 @@
+namespace System.AutoUpdate.Core
+{
+    public enum TransferEvent { Started, Progress, Completed }
+}

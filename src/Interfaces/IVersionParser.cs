@@ -1,0 +1,7 @@
+namespace System.AutoUpdate.Interfaces
+{
+    public interface IVersionParser
+    {
+        Version Parse(string versionString);
+    }
+}

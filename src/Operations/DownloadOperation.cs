@@ -1,0 +1,85 @@
+using System.AutoUpdate.Core;
+using System.AutoUpdate.Core.Operations;
+using System.AutoUpdate.Exceptions;
+using System.AutoUpdate.Library;
+using System.AutoUpdate.Managers;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace System.AutoUpdate.Operations
+{
+    public class DownloadOperation : BasicOperation
+    {
+        private List<UpdateTransfer> _downloadQuery;
+
+        public override bool StartOperation(UpdateInfo info)
+        {
+            if (info == null)
+                return false;
+            Info = info;
+            // Packages always go to the local application data folder, replacing any
+            // TemporaryDirectory already set.
+            Info.TemporaryDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            _downloadQuery = new List<UpdateTransfer>();
+            foreach (var version in Info.AvailableVersions)
+            {
+                version.File.LocalPath = Info.TemporaryDirectory;
+                var download = new UpdateTransfer(version);
+                // Each transfer gets every source that reports having this version.
+                foreach (var source in SourceManager.Instance.Sources.Where(source => source.HasVersion(version)))
+                {
+                    download.AvailableSources.Add(source);
+                }
+
+                download.TransferProgress += DownloadItemOnTransferProgress;
+                download.TransferCompleted += DownloadItemOnTransferCompleted;
+                _downloadQuery.Add(download);
+            }
+            OperationEvent(Core.OperationEvent.Started, this, new OperationEventArgs { UpdateInfo = Info });
+
+            // Transfers start only after all of them are queued, so the completion handler sees
+            // the full list.
+            foreach (var download in _downloadQuery)
+                download.TransferVersion();
+
+            return true;
+        }
+
+        /// <summary>
+        /// Completion is reported once no transfer is running. It fails if any file was not
+        /// transferred.
+        /// </summary>
+        private void DownloadItemOnTransferCompleted(object sender, TransferEventArgs args)
+        {
+            var allFinished = true;
+            var allTransferred = true;
+            foreach (var download in _downloadQuery)
+            {
+                if (download.IsRunning)
+                    allFinished = false;
+                if (!download.Version.File.IsTransfered)
+                    allTransferred = false;
+            }
+            if (allFinished)
+            {
+                Exception ex = null;
+                if (!allTransferred)
+                    ex = new OperationException("Operation failed, couldn't download one of the updates.");
+                OperationEvent(Core.OperationEvent.Completed, this, new OperationEventArgs { UpdateInfo = Info, Exception = ex });
+            }
+        }
+
+        private void DownloadItemOnTransferProgress(object sender, TransferEventArgs args)
+        {
+            long transferredBytes = 0L;
+            foreach (var download in _downloadQuery)
+                transferredBytes += download.TransferredBytes;
+
+            // Progress is the sum over all transfers as a percentage of UpdateSize; for example,
+            // 250 of 1000 bytes gives 25. A zero UpdateSize yields an infinite or NaN value before
+            // the int cast.
+            var progress = (int)((transferredBytes / (1.0 * Info.UpdateSize)) * 100.0);
+            OperationEvent(Core.OperationEvent.Progress, this, new OperationEventArgs { Progress = progress });
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace System.AutoUpdate.Sources
+{
+    internal class SparkleWebSource
+    {
+        public SparkleWebSource()
+        {
+        }
+    }
+}
