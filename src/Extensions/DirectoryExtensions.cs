@@ -9,9 +9,9 @@ namespace System.AutoUpdate.Extensions
     /// <summary>
     /// Provides extensions for Directory class.
     /// </summary>
-    public class DirectoryExtensions
+    public static class DirectoryExtensions
     {
-        public static bool CanWrite(string directoryPath)
+        public static bool CanWrite(this string directoryPath)
         {
             var directoryInfo = new DirectoryInfo(directoryPath);
             if ((directoryInfo.Attributes & FileAttributes.ReadOnly) != 0)
