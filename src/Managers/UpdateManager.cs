@@ -1,6 +1,7 @@
 using System.AutoUpdate.Core;
 using System.AutoUpdate.Library;
 using System.AutoUpdate.Operations;
+using System.AutoUpdate.Tools;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -219,13 +220,13 @@ namespace System.AutoUpdate.Managers
 
         /// <summary>
         /// Keeps only versions strictly greater than the running one, so an equal version is
-        /// dropped. The same UpdateInfo is modified and returned, and the survivors come back in
-        /// SortedSet order with duplicates that compare equal collapsed.
+        /// dropped. The same UpdateInfo is modified and returned, and the survivors come back newest
+        /// first (UpdateVersionInfoComparer order) with duplicates that compare equal collapsed.
         /// </summary>
         public static UpdateInfo FilterOnlyNewerVersions(UpdateInfo info)
         {
             var curVersion = GetCurrentVersion();
-            var list = new SortedSet<UpdateVersionInfo>();
+            var list = new SortedSet<UpdateVersionInfo>(new UpdateVersionInfoComparer());
             foreach (var versionInfo in info.AvailableVersions)
             {
                 if (versionInfo.UpdateVersion > curVersion)
@@ -240,9 +241,8 @@ namespace System.AutoUpdate.Managers
         }
 
         /// <summary>
-        /// Returns the first entry in collection order, or null when the list is empty. It is
-        /// "latest" only if the list was ordered that way beforehand, as FilterOnlyNewerVersions
-        /// does.
+        /// Returns the first entry in collection order, or null when the list is empty. UpdateInfo
+        /// orders its versions newest first, so the first is the latest.
         /// </summary>
         public static UpdateVersionInfo GetLatestVersion(UpdateInfo info)
         {

@@ -3,11 +3,14 @@ using System.Collections.Generic;
 
 namespace System.AutoUpdate.Tools
 {
+    /// <summary>
+    /// Orders versions newest first.
+    /// </summary>
     public class UpdateVersionInfoComparer : IComparer<UpdateVersionInfo>
     {
         public int Compare(UpdateVersionInfo x, UpdateVersionInfo y)
         {
-            return x.UpdateVersion.CompareTo(y.UpdateVersion);
+            return y.UpdateVersion.CompareTo(x.UpdateVersion);
         }
     }
 }

@@ -31,6 +31,7 @@ namespace System.AutoUpdate.Core.Operations
             OperationEvent(Core.OperationEvent.Completed, this, new OperationEventArgs
             {
                 UpdateInfo = Info,
+                Exception = runWorkerCompletedEventArgs.Error,
                 Progress = 100
             });
         }
