@@ -1,6 +1,5 @@
 using System.AutoUpdate.Core;
 using System.AutoUpdate.Managers;
-using System.AutoUpdate.Sources;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -24,8 +23,7 @@ namespace System.AutoUpdate.Tests
                     newest + "|2026-04-01|newest.zip|00|Sha256",
                     "malformed|entry",
                     newer + "|2026-03-01|newer.zip|00|Md5"));
-                SourceManager.Instance.Sources.Clear();
-                SourceManager.Instance.Sources.Add(new TextWebSource(feed.Uri, "versions.txt", "files"));
+                feed.Register();
 
                 OperationEventArgs result = null;
                 var finished = new ManualResetEvent(false);

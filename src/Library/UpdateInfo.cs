@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.AutoUpdate.Tools;
 
@@ -55,7 +56,7 @@ namespace System.AutoUpdate.Library
         public UpdateInfo()
         {
             AvailableVersions = new SortedSet<UpdateVersionInfo>(new UpdateVersionInfoComparer());
-            TemporaryDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            TemporaryDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar;
             ApplicationRoot = Assembly.GetEntryAssembly().Location;
         }
     }

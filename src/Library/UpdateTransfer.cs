@@ -17,7 +17,7 @@ namespace System.AutoUpdate.Library
         public UpdateVersionInfo Version { get; private set; }
 
         /// <summary>
-        /// Gets transfered data volume (in bytes)
+        /// Gets transfered data volume (in bytes), the total received so far
         /// </summary>
         public Int64 TransferredBytes { get; private set; }
         
@@ -54,11 +54,12 @@ namespace System.AutoUpdate.Library
                 _currentSource = AvailableSources[0];
                 _currentSource.TransferProgressChanged += CurrentSourceOnTransferProgressChanged;
                 _currentSource.TransferEnded += CurrentSourceOnTransferEnded;
-                TransferStarted(this, new TransferEventArgs
-                {
-                    Version = Version,
-                    Source = _currentSource
-                });
+                if (TransferStarted != null)
+                    TransferStarted(this, new TransferEventArgs
+                    {
+                        Version = Version,
+                        Source = _currentSource
+                    });
                 IsRunning = true;
                 _currentSource.Transfer(Version);
             }
@@ -115,7 +116,7 @@ namespace System.AutoUpdate.Library
 
         private void CurrentSourceOnTransferProgressChanged(object sender, TransferEventArgs eventArgs)
         {
-            TransferredBytes += eventArgs.TransferredBytes;
+            TransferredBytes = eventArgs.TransferredBytes;
             if (TransferredBytes > Version.File.FileSize)
                 TransferredBytes = Version.File.FileSize;
 

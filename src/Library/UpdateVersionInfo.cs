@@ -9,6 +9,11 @@ namespace System.AutoUpdate.Library
     {
         public static UpdateFilenameBuilder FilenameBuilder { get; set; }
 
+        static UpdateVersionInfo()
+        {
+            FilenameBuilder = new UpdateFilenameBuilder();
+        }
+
         /// <summary>
         /// Gets a professional inofrmation about the version.
         /// </summary>

@@ -4,6 +4,7 @@ using System.AutoUpdate.Exceptions;
 using System.AutoUpdate.Library;
 using System.AutoUpdate.Managers;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 namespace System.AutoUpdate.Operations
@@ -11,6 +12,7 @@ namespace System.AutoUpdate.Operations
     public class DownloadOperation : BasicOperation
     {
         private List<UpdateTransfer> _downloadQuery;
+        private int _current;
 
         public override bool StartOperation(UpdateInfo info)
         {
@@ -19,7 +21,7 @@ namespace System.AutoUpdate.Operations
             Info = info;
             // Packages always go to the local application data folder, replacing any
             // TemporaryDirectory already set.
-            Info.TemporaryDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            Info.TemporaryDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar;
             _downloadQuery = new List<UpdateTransfer>();
             foreach (var version in Info.AvailableVersions)
             {
@@ -37,36 +39,47 @@ namespace System.AutoUpdate.Operations
             }
             OperationEvent(Core.OperationEvent.Started, this, new OperationEventArgs { UpdateInfo = Info });
 
-            // Transfers start only after all of them are queued, so the completion handler sees
-            // the full list.
-            foreach (var download in _downloadQuery)
-                download.TransferVersion();
+            // Transfers run one after another, since a source downloads one file at a time: the
+            // next starts when the one before has finished.
+            _current = -1;
+            TransferNext();
 
             return true;
         }
 
         /// <summary>
-        /// Completion is reported once no transfer is running. It fails if any file was not
-        /// transferred.
+        /// Starts the next transfer that has a source. Completion is reported after the last one.
+        /// It fails if any file was not transferred.
         /// </summary>
-        private void DownloadItemOnTransferCompleted(object sender, TransferEventArgs args)
+        private void TransferNext()
         {
-            var allFinished = true;
+            do
+                _current++;
+            while (_current < _downloadQuery.Count && _downloadQuery[_current].AvailableSources.Count == 0);
+            if (_current < _downloadQuery.Count)
+            {
+                _downloadQuery[_current].TransferVersion();
+                return;
+            }
+
             var allTransferred = true;
             foreach (var download in _downloadQuery)
             {
-                if (download.IsRunning)
-                    allFinished = false;
                 if (!download.Version.File.IsTransfered)
                     allTransferred = false;
             }
-            if (allFinished)
-            {
-                Exception ex = null;
-                if (!allTransferred)
-                    ex = new OperationException("Operation failed, couldn't download one of the updates.");
-                OperationEvent(Core.OperationEvent.Completed, this, new OperationEventArgs { UpdateInfo = Info, Exception = ex });
-            }
+            Exception ex = null;
+            if (!allTransferred)
+                ex = new OperationException("Operation failed, couldn't download one of the updates.");
+            OperationEvent(Core.OperationEvent.Completed, this, new OperationEventArgs { UpdateInfo = Info, Exception = ex });
+        }
+
+        private void DownloadItemOnTransferCompleted(object sender, TransferEventArgs args)
+        {
+            // A transfer that failed on a source and goes on to its next source hasn't finished.
+            var download = _downloadQuery[_current];
+            if (download.Version.File.IsTransfered || download.AvailableSources.Count == 0)
+                TransferNext();
         }
 
         private void DownloadItemOnTransferProgress(object sender, TransferEventArgs args)

@@ -7,7 +7,7 @@ namespace System.AutoUpdate.Core.Operations
     {
         protected BackgroundOperation()
         {
-            Worker = new BackgroundWorker { WorkerSupportsCancellation = true };
+            Worker = new BackgroundWorker { WorkerSupportsCancellation = true, WorkerReportsProgress = true };
             Worker.DoWork += WorkerOnDoWork;
             Worker.ProgressChanged += WorkerOnProgressChanged;
             Worker.RunWorkerCompleted += WorkerOnRunWorkerCompleted;

@@ -1,0 +1,108 @@
+using System.AutoUpdate.Core;
+using System.AutoUpdate.Library;
+using System.AutoUpdate.Managers;
+using System.AutoUpdate.Security;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace System.AutoUpdate.Tests
+{
+    public class UpdateTests : IDisposable
+    {
+        private readonly string _data = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        private readonly string _root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName + Path.DirectorySeparatorChar;
+
+        public UpdateTests()
+        {
+            // LocalApplicationData, where the packages go, is $XDG_DATA_HOME under Mono.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _data);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_data, true);
+            Directory.Delete(_root, true);
+        }
+
+        [Fact]
+        public void DownloadAndVerifyKeepTheVersionsWhoseHashesMatch()
+        {
+            using (var feed = new Feed())
+            using (var stages = new Stages())
+            {
+                feed.Add("1.1.0.0", Feed.Zip("a.txt", "1.1"), HashAlgorithmType.Md5);
+                feed.Add("1.2.0.0", Feed.Zip("a.txt", "1.2"), HashAlgorithmType.Sha256);
+                feed.Add("1.3.0.0", Feed.Zip("a.txt", "1.3"), HashAlgorithmType.Md5, "00112233445566778899AABBCCDDEEFF");
+                // The chain stops before prepare when the application's folder is missing.
+                var info = Versions(feed, _root + "missing");
+                var versions = info.AvailableVersions.ToList();
+
+                UpdateManager.Instance.Update(info);
+
+                Assert.Null(Stages.Wait(stages.Download).Exception);
+                var verify = Stages.Wait(stages.Verify);
+                Assert.Null(verify.Exception);
+                Assert.Equal(100, stages.Progress);
+                Assert.All(versions, v => Assert.True(v.File.IsTransfered && File.Exists(v.File.AbsoluteLocalPath) && Path.GetDirectoryName(v.File.AbsoluteLocalPath) == _data));
+                Assert.Equal(new[] { new Version(1, 2, 0, 0), new Version(1, 1, 0, 0) }, verify.UpdateInfo.AvailableVersions.Select(v => v.UpdateVersion));
+            }
+        }
+
+        /// <summary>
+        /// The feed's versions, as the check hands them to Update.
+        /// </summary>
+        private static UpdateInfo Versions(Feed feed, string applicationRoot)
+        {
+            var info = new UpdateInfo { ApplicationRoot = applicationRoot };
+            foreach (var version in feed.Register().GetVersions())
+                info.AvailableVersions.Add(version);
+            return info;
+        }
+
+        /// <summary>
+        /// Records what UpdateManager reports of each stage while it is in use.
+        /// </summary>
+        private sealed class Stages : IDisposable
+        {
+            public readonly TaskCompletionSource<OperationEventArgs> Download = new TaskCompletionSource<OperationEventArgs>();
+            public readonly TaskCompletionSource<OperationEventArgs> Verify = new TaskCompletionSource<OperationEventArgs>();
+            public readonly TaskCompletionSource<OperationEventArgs> Prepare = new TaskCompletionSource<OperationEventArgs>();
+            public readonly TaskCompletionSource<OperationEventArgs> Apply = new TaskCompletionSource<OperationEventArgs>();
+            public int Progress;
+
+            public Stages()
+            {
+                var manager = UpdateManager.Instance;
+                manager.DownloadProgress += OnProgress;
+                manager.DownloadFinished += OnDownload;
+                manager.VerifyCompleted += OnVerify;
+                manager.PrepareCompleted += OnPrepare;
+                manager.ApplyCompleted += OnApply;
+            }
+
+            public static OperationEventArgs Wait(TaskCompletionSource<OperationEventArgs> stage)
+            {
+                Assert.True(stage.Task.Wait(TimeSpan.FromSeconds(60)), "stage not completed");
+                return stage.Task.Result;
+            }
+
+            private void OnProgress(object sender, OperationEventArgs args) { Progress = args.Progress; }
+            private void OnDownload(object sender, OperationEventArgs args) { Download.TrySetResult(args); }
+            private void OnVerify(object sender, OperationEventArgs args) { Verify.TrySetResult(args); }
+            private void OnPrepare(object sender, OperationEventArgs args) { Prepare.TrySetResult(args); }
+            private void OnApply(object sender, OperationEventArgs args) { Apply.TrySetResult(args); }
+
+            public void Dispose()
+            {
+                var manager = UpdateManager.Instance;
+                manager.DownloadProgress -= OnProgress;
+                manager.DownloadFinished -= OnDownload;
+                manager.VerifyCompleted -= OnVerify;
+                manager.PrepareCompleted -= OnPrepare;
+                manager.ApplyCompleted -= OnApply;
+            }
+        }
+    }
+}
