@@ -4,7 +4,10 @@ using System.AutoUpdate.Managers;
 using System.AutoUpdate.Security;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
+using Ionic.Zip;
 using Xunit;
 
 namespace System.AutoUpdate.Tests
@@ -50,6 +53,66 @@ namespace System.AutoUpdate.Tests
             }
         }
 
+        [Fact]
+        public void UpdateReplacesTheApplicationsFilesAndKeepsTheOldOnesInTheBackup()
+        {
+            // The application runs from its own folder, where the bootstrap is compiled and waits
+            // for the application's file.
+            File.WriteAllText(_root + Path.GetFileName(Assembly.GetEntryAssembly().Location), "");
+            File.WriteAllText(_root + "a.txt", "1.0");
+            var directory = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = _root;
+            try
+            {
+                using (var feed = new Feed())
+                using (var stages = new Stages())
+                {
+                    feed.Add("1.1.0.0", Feed.Zip("a.txt", "1.1", "sub/b.txt", "1.1"), HashAlgorithmType.Md5);
+                    feed.Add("1.2.0.0", Feed.Zip("a.txt", "1.2"), HashAlgorithmType.Sha256);
+
+                    UpdateManager.Instance.Update(Versions(feed, _root));
+
+                    Assert.Null(Stages.Wait(stages.Apply).Exception);
+                    Assert.True(SpinWait.SpinUntil(() => File.Exists(_root + "sub/b.txt") && File.ReadAllText(_root + "a.txt") == "1.2", TimeSpan.FromSeconds(30)));
+                    Assert.Equal("1.1", File.ReadAllText(_root + "sub/b.txt"));
+                    using (var backup = ZipFile.Read(Directory.GetFiles(_data, "backup_*.zip").Single()))
+                    using (var reader = new StreamReader(backup["a.txt"].OpenReader()))
+                        Assert.Equal("1.0", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                Environment.CurrentDirectory = directory;
+            }
+        }
+
+        [Fact]
+        public void CleanDeletesThePackagesAndTheBootstrap()
+        {
+            File.WriteAllText(Path.Combine(_data, "update_2026-12-13pkg_1.aup"), "");
+            File.WriteAllText(Path.Combine(_data, "UpdateBootstrap.exe"), "");
+            File.WriteAllText(Path.Combine(_data, "backup_2026-12-13pkg_1.zip"), "");
+
+            UpdateManager.Instance.Clean();
+
+            Assert.Equal(new[] { Path.Combine(_data, "backup_2026-12-13pkg_1.zip") }, Directory.GetFiles(_data));
+        }
+
+        [Fact]
+        public void PrepareHandsOnAnExtractionErrorAndApplyDoesNotStart()
+        {
+            using (var feed = new Feed())
+            using (var stages = new Stages())
+            {
+                feed.Add("1.1.0.0", new byte[] { 1, 2, 3 }, HashAlgorithmType.Md5);
+
+                UpdateManager.Instance.Update(Versions(feed, _root));
+
+                Assert.IsType<ZipException>(Stages.Wait(stages.Prepare).Exception);
+                Assert.False(stages.ApplyStarted.Task.Wait(TimeSpan.FromSeconds(1)));
+            }
+        }
+
         /// <summary>
         /// The feed's versions, as the check hands them to Update.
         /// </summary>
@@ -69,6 +132,7 @@ namespace System.AutoUpdate.Tests
             public readonly TaskCompletionSource<OperationEventArgs> Download = new TaskCompletionSource<OperationEventArgs>();
             public readonly TaskCompletionSource<OperationEventArgs> Verify = new TaskCompletionSource<OperationEventArgs>();
             public readonly TaskCompletionSource<OperationEventArgs> Prepare = new TaskCompletionSource<OperationEventArgs>();
+            public readonly TaskCompletionSource<OperationEventArgs> ApplyStarted = new TaskCompletionSource<OperationEventArgs>();
             public readonly TaskCompletionSource<OperationEventArgs> Apply = new TaskCompletionSource<OperationEventArgs>();
             public int Progress;
 
@@ -79,6 +143,7 @@ namespace System.AutoUpdate.Tests
                 manager.DownloadFinished += OnDownload;
                 manager.VerifyCompleted += OnVerify;
                 manager.PrepareCompleted += OnPrepare;
+                manager.ApplyStarted += OnApplyStarted;
                 manager.ApplyCompleted += OnApply;
             }
 
@@ -92,6 +157,7 @@ namespace System.AutoUpdate.Tests
             private void OnDownload(object sender, OperationEventArgs args) { Download.TrySetResult(args); }
             private void OnVerify(object sender, OperationEventArgs args) { Verify.TrySetResult(args); }
             private void OnPrepare(object sender, OperationEventArgs args) { Prepare.TrySetResult(args); }
+            private void OnApplyStarted(object sender, OperationEventArgs args) { ApplyStarted.TrySetResult(args); }
             private void OnApply(object sender, OperationEventArgs args) { Apply.TrySetResult(args); }
 
             public void Dispose()
@@ -101,6 +167,7 @@ namespace System.AutoUpdate.Tests
                 manager.DownloadFinished -= OnDownload;
                 manager.VerifyCompleted -= OnVerify;
                 manager.PrepareCompleted -= OnPrepare;
+                manager.ApplyStarted -= OnApplyStarted;
                 manager.ApplyCompleted -= OnApply;
             }
         }

@@ -24,7 +24,7 @@ namespace System.AutoUpdate.Bootstrap
             string targetFile = args[1];
             string targetDir = args.Length == 3 ? args[2] : Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-            if (!Directory.Exists(packageFile) || !Directory.Exists(targetDir) || File.Exists(targetDir + targetFile))
+            if (!Directory.Exists(packageFile) || !Directory.Exists(targetDir) || !File.Exists(targetDir + targetFile))
                 return;
 
             Process process = GetProcessByFilename(targetFile);
@@ -58,6 +58,10 @@ namespace System.AutoUpdate.Bootstrap
                 {
                     // modules of this process are not accessible
                 }
+                catch (InvalidOperationException)
+                {
+                    // the process has exited meanwhile
+                }
             }
             return null;
         }
@@ -75,6 +79,7 @@ namespace System.AutoUpdate.Bootstrap
                     string destinationFile = Path.GetFullPath(Path.Combine(baseFolder, part.Uri.ToString().Substring(1)));
                     if (!destinationFile.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
                         continue;
+                    Directory.CreateDirectory(Path.GetDirectoryName(destinationFile));
                     using (Stream partStream = part.GetStream())
                     {
                         using (FileStream destStream = new FileStream(destinationFile, FileMode.Create))

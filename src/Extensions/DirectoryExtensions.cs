@@ -16,6 +16,9 @@ namespace System.AutoUpdate.Extensions
             var directoryInfo = new DirectoryInfo(directoryPath);
             if ((directoryInfo.Attributes & FileAttributes.ReadOnly) != 0)
                 return false;
+            // Unix has no ACLs: a directory that the user can't write is reported as read-only.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return true;
             var directorySecurity = Directory.GetAccessControl(directoryPath);
             var rules = directorySecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
             var identity = WindowsIdentity.GetCurrent();

@@ -57,7 +57,7 @@ namespace System.AutoUpdate.Library
         {
             AvailableVersions = new SortedSet<UpdateVersionInfo>(new UpdateVersionInfoComparer());
             TemporaryDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar;
-            ApplicationRoot = Assembly.GetEntryAssembly().Location;
+            ApplicationRoot = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + Path.DirectorySeparatorChar;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace System.AutoUpdate.Library
             {
                 using (ZipFile zip = ZipFile.Read(file))
                 {
-                    zip.ExtractAll(Location, ExtractExistingFileAction.DoNotOverwrite);
+                    zip.ExtractAll(TemporaryDirectory + Location, ExtractExistingFileAction.DoNotOverwrite);
                 }
 
                 if (clean) File.Delete(file);
@@ -64,13 +64,23 @@ namespace System.AutoUpdate.Library
         }
 
         /// <summary>
-        /// Prepare update package.
+        /// Prepare update package: one part per file, named by its path inside the package.
         /// </summary>
         public void Prepare()
         { 
-            ZipFile zipFile = new ZipFile();
-            zipFile.AddDirectory(TemporaryDirectory + Location);
-            zipFile.Save(TemporaryDirectory + Location + ".aup");
+            string root = TemporaryDirectory + Location + Path.DirectorySeparatorChar;
+            using (Package package = Package.Open(TemporaryDirectory + Location + ".aup", FileMode.Create))
+            {
+                foreach (string file in Directory.GetFiles(root, "*", SearchOption.AllDirectories))
+                {
+                    Uri partUri = PackUriHelper.CreatePartUri(new Uri(file.Substring(root.Length).Replace(Path.DirectorySeparatorChar, '/'), UriKind.Relative));
+                    using (Stream partStream = package.CreatePart(partUri, "application/octet-stream").GetStream())
+                    using (FileStream fileStream = File.OpenRead(file))
+                    {
+                        fileStream.CopyTo(partStream);
+                    }
+                }
+            }
             Directory.Delete(TemporaryDirectory + Location, true);
         }
 
@@ -80,33 +90,33 @@ namespace System.AutoUpdate.Library
         /// <param name="originalDir">original update folder</param>
         public void PrepareRollback(string originalDir)
         {
-            CopyRollbackFolder(originalDir, Location);
+            CopyRollbackFolder(originalDir, TemporaryDirectory + Location, TemporaryDirectory + RollbackDirectory);
             ZipFile zipFile = new ZipFile();
             zipFile.AddDirectory(TemporaryDirectory + RollbackDirectory);
             zipFile.Save(TemporaryDirectory + RollbackDirectory + ".zip");
             Directory.Delete(TemporaryDirectory + RollbackDirectory, true);
         }
 
-        private void CopyRollbackFolder(string originalDir, string packageDir)
+        private void CopyRollbackFolder(string originalDir, string packageDir, string rollbackDir)
         {
             string[] tmp = Directory.GetDirectories(packageDir);
            
-            foreach (string dir in tmp)
+            foreach (string dir in tmp.Select(Path.GetFileName))
             {
-                if (Directory.Exists(originalDir + dir))
+                if (Directory.Exists(Path.Combine(originalDir, dir)))
                 {
-                    if(!Directory.Exists(RollbackDirectory + dir))
-                    Directory.CreateDirectory(RollbackDirectory + dir);
+                    if(!Directory.Exists(Path.Combine(rollbackDir, dir)))
+                    Directory.CreateDirectory(Path.Combine(rollbackDir, dir));
 
-                    CopyRollbackFolder(originalDir + dir, packageDir + dir);
+                    CopyRollbackFolder(Path.Combine(originalDir, dir), Path.Combine(packageDir, dir), Path.Combine(rollbackDir, dir));
                 }
 
             }
 
             tmp = Directory.GetFiles(packageDir);
 
-            foreach (string file in tmp.Where(file => File.Exists(originalDir + file)))
-                File.Copy(originalDir + file, RollbackDirectory + file);
+            foreach (string file in tmp.Select(Path.GetFileName).Where(file => File.Exists(Path.Combine(originalDir, file))))
+                File.Copy(Path.Combine(originalDir, file), Path.Combine(rollbackDir, file));
            
         }
       

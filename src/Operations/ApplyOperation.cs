@@ -20,19 +20,20 @@ namespace System.AutoUpdate.Operations
         {
             if (info == null)
                 return false;
+            Info = info;
 
             OperationEvent(Core.OperationEvent.Started, this, new OperationEventArgs());
 
             #region compile bootstrap assembly
 
             // The executable name is given both in the constructor and in OutputAssembly, and
-            // GenerateInMemory is set. The process started below is looked up by the name
-            // "UpdateBootstrap.exe".
+            // GenerateInMemory is set. It is compiled into the current directory as
+            // "UpdateBootstrap.exe", the name of the process started below.
             var p = new CompilerParameters(new[] { "System.dll", "WindowsBase.dll" }, "UpdateBootstrap.exe")
                         {
                             GenerateExecutable = true,
-                            MainClass = "UpdateBootstrap",
-                            OutputAssembly = "UpdateBootstrap",
+                            MainClass = "System.AutoUpdate.Bootstrap.UpdateBootstrap",
+                            OutputAssembly = "UpdateBootstrap.exe",
                             GenerateInMemory = true,
                         };
 

@@ -8,8 +8,8 @@ using System.IO;
 namespace System.AutoUpdate.Operations
 {
     /// <summary>
-    /// Extracts every package into the temporary directory, then prepares it and a rollback of the
-    /// application root.
+    /// Extracts every package into the temporary directory, then prepares a rollback of the
+    /// application root's files that it replaces, and the update package.
     /// </summary>
     public class PrepareOperation : BackgroundOperation
     {
@@ -41,8 +41,8 @@ namespace System.AutoUpdate.Operations
             {
                 package.Extract(version.File.AbsoluteLocalPath, true);
             }
-            package.Prepare();
             package.PrepareRollback(Info.ApplicationRoot);
+            package.Prepare();
 
             // Set last, so UpdatePackage is present only when every step above succeeded.
             Info.UpdatePackage = package;
