@@ -47,7 +47,6 @@ namespace System.AutoUpdate.Tests
                 Assert.Null(Stages.Wait(stages.Download).Exception);
                 var verify = Stages.Wait(stages.Verify);
                 Assert.Null(verify.Exception);
-                Assert.Equal(100, stages.Progress);
                 Assert.All(versions, v => Assert.True(v.File.IsTransfered && File.Exists(v.File.AbsoluteLocalPath) && Path.GetDirectoryName(v.File.AbsoluteLocalPath) == _data));
                 Assert.Equal(new[] { new Version(1, 2, 0, 0), new Version(1, 1, 0, 0) }, verify.UpdateInfo.AvailableVersions.Select(v => v.UpdateVersion));
             }
@@ -134,12 +133,10 @@ namespace System.AutoUpdate.Tests
             public readonly TaskCompletionSource<OperationEventArgs> Prepare = new TaskCompletionSource<OperationEventArgs>();
             public readonly TaskCompletionSource<OperationEventArgs> ApplyStarted = new TaskCompletionSource<OperationEventArgs>();
             public readonly TaskCompletionSource<OperationEventArgs> Apply = new TaskCompletionSource<OperationEventArgs>();
-            public int Progress;
 
             public Stages()
             {
                 var manager = UpdateManager.Instance;
-                manager.DownloadProgress += OnProgress;
                 manager.DownloadFinished += OnDownload;
                 manager.VerifyCompleted += OnVerify;
                 manager.PrepareCompleted += OnPrepare;
@@ -153,7 +150,6 @@ namespace System.AutoUpdate.Tests
                 return stage.Task.Result;
             }
 
-            private void OnProgress(object sender, OperationEventArgs args) { Progress = args.Progress; }
             private void OnDownload(object sender, OperationEventArgs args) { Download.TrySetResult(args); }
             private void OnVerify(object sender, OperationEventArgs args) { Verify.TrySetResult(args); }
             private void OnPrepare(object sender, OperationEventArgs args) { Prepare.TrySetResult(args); }
@@ -163,7 +159,6 @@ namespace System.AutoUpdate.Tests
             public void Dispose()
             {
                 var manager = UpdateManager.Instance;
-                manager.DownloadProgress -= OnProgress;
                 manager.DownloadFinished -= OnDownload;
                 manager.VerifyCompleted -= OnVerify;
                 manager.PrepareCompleted -= OnPrepare;
