@@ -2,6 +2,7 @@ using System.AutoUpdate.Core;
 using System.AutoUpdate.Library;
 using System.AutoUpdate.Managers;
 using System.AutoUpdate.Security;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -77,11 +78,36 @@ namespace System.AutoUpdate.Tests
                     using (var backup = ZipFile.Read(Directory.GetFiles(_data, "backup_*.zip").Single()))
                     using (var reader = new StreamReader(backup["a.txt"].OpenReader()))
                         Assert.Equal("1.0", reader.ReadToEnd());
+
+                    // Without an unpack folder, the bootstrap unpacks beside itself.
+                    File.Delete(_root + "sub/b.txt");
+                    using (var bootstrap = Process.Start(new ProcessStartInfo(_root + "UpdateBootstrap.exe", "\"" + _data + "\" " + Path.GetFileName(Assembly.GetEntryAssembly().Location)) { UseShellExecute = false }))
+                        bootstrap.WaitForExit();
+                    Assert.Equal("1.1", File.ReadAllText(_root + "sub/b.txt"));
                 }
             }
             finally
             {
                 Environment.CurrentDirectory = directory;
+            }
+        }
+
+        [Fact]
+        public void ATransferWithoutHandlersDownloadsTheFile()
+        {
+            using (var feed = new Feed())
+            {
+                feed.Add("1.1.0.0", Feed.Zip("a.txt", "1.1"), HashAlgorithmType.Md5);
+                var source = feed.Register();
+                var version = source.GetVersions().Single();
+                version.File.LocalPath = _data + Path.DirectorySeparatorChar;
+                var transfer = new UpdateTransfer(version);
+                transfer.AvailableSources.Add(source);
+
+                transfer.TransferVersion();
+
+                Assert.True(SpinWait.SpinUntil(() => version.File.IsTransfered, TimeSpan.FromSeconds(30)));
+                Assert.True(HashAlgorithmProvider.HashFileMatch(version));
             }
         }
 

@@ -24,7 +24,7 @@ namespace System.AutoUpdate.Bootstrap
             string targetFile = args[1];
             string targetDir = args.Length == 3 ? args[2] : Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-            if (!Directory.Exists(packageFile) || !Directory.Exists(targetDir) || !File.Exists(targetDir + targetFile))
+            if (!Directory.Exists(packageFile) || !Directory.Exists(targetDir) || !File.Exists(Path.Combine(targetDir, targetFile)))
                 return;
 
             Process process = GetProcessByFilename(targetFile);

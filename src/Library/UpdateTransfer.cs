@@ -141,8 +141,8 @@ namespace System.AutoUpdate.Library
         #region Events
 
         public event TransferEventHandler TransferStarted;
-        public event TransferEventHandler TransferCompleted;
-        public event TransferEventHandler TransferProgress;
+        public event TransferEventHandler TransferCompleted = delegate { };
+        public event TransferEventHandler TransferProgress = delegate { };
 
         #endregion
     }

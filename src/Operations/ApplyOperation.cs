@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace System.AutoUpdate.Operations
 {
@@ -44,9 +45,11 @@ namespace System.AutoUpdate.Operations
             // Started has been raised.
             if (stream != null)
             {
-                StreamReader sr = new StreamReader(stream);
+                string source;
+                using (StreamReader sr = new StreamReader(stream))
+                    source = sr.ReadToEnd();
                 var provider = new Microsoft.CSharp.CSharpCodeProvider();
-                var results = provider.CompileAssemblyFromSource(p, sr.ReadToEnd());
+                var results = provider.CompileAssemblyFromSource(p, source);
 
                 if (results.Errors.HasErrors)
                 {
@@ -71,16 +74,23 @@ namespace System.AutoUpdate.Operations
                                   WindowStyle = ProcessWindowStyle.Hidden,
                                   RedirectStandardInput = true,
                                   RedirectStandardOutput = true,
-                                  Arguments = "\"" + info.TemporaryDirectory + "\" \"" + Path.GetFileName(Assembly.GetEntryAssembly().Location) + "\" " + "\"" + Info.ApplicationRoot + "\"",
+                                  Arguments = Quote(info.TemporaryDirectory) + " " + Quote(Path.GetFileName(Assembly.GetEntryAssembly().Location)) + " " + Quote(Info.ApplicationRoot),
                               };
                 // The helper is not waited on. Completed only means the process was launched, not
                 // that the files were replaced.
-                Process.Start(psi);
+                Process.Start(psi).Dispose();
                 #endregion
                 OperationEvent(Core.OperationEvent.Completed, this, new OperationEventArgs());
             }
             return false;
         }
 
+        /// <summary>
+        /// Quotes an argument; backslashes before the closing quote are doubled, else they would escape it.
+        /// </summary>
+        private static string Quote(string argument)
+        {
+            return "\"" + Regex.Replace(argument, @"(\\+)$", "$1$1") + "\"";
+        }
     }
 }

@@ -47,7 +47,8 @@ namespace System.AutoUpdate.Security
                     break;
             }
 
-            using (var fs = new FileStream(filename, FileMode.Open))
+            using (hash)
+            using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
             {
                 if (hash != null)
                 {
@@ -86,6 +87,7 @@ namespace System.AutoUpdate.Security
             if (hash != null)
             {
                 var data = hash.ComputeHash(Encoding.UTF8.GetBytes(text));
+                hash.Dispose();
                 return ByteArrayToHexString(data);
             }
 

@@ -75,6 +75,8 @@ namespace System.AutoUpdate.Sources
             if (online)
             {
                 LoadVersions();
+                var fresh = GetVersions().Find(info.Equals);
+                return fresh != null && HashAlgorithmProvider.HashFileMatch(info.File.AbsoluteLocalPath, fresh.File.Hash, fresh.File.HashType);
             }
 
             return HashAlgorithmProvider.HashFileMatch(info);
