@@ -54,12 +54,11 @@ namespace System.AutoUpdate.Library
                 _currentSource = AvailableSources[0];
                 _currentSource.TransferProgressChanged += CurrentSourceOnTransferProgressChanged;
                 _currentSource.TransferEnded += CurrentSourceOnTransferEnded;
-                if (TransferStarted != null)
-                    TransferStarted(this, new TransferEventArgs
-                    {
-                        Version = Version,
-                        Source = _currentSource
-                    });
+                TransferStarted(this, new TransferEventArgs
+                {
+                    Version = Version,
+                    Source = _currentSource
+                });
                 IsRunning = true;
                 _currentSource.Transfer(Version);
             }
@@ -140,7 +139,7 @@ namespace System.AutoUpdate.Library
 
         #region Events
 
-        public event TransferEventHandler TransferStarted;
+        public event TransferEventHandler TransferStarted = delegate { };
         public event TransferEventHandler TransferCompleted = delegate { };
         public event TransferEventHandler TransferProgress = delegate { };
 
