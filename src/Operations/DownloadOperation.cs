@@ -11,7 +11,7 @@ namespace System.AutoUpdate.Operations
 {
     public class DownloadOperation : BasicOperation
     {
-        private List<UpdateTransfer> _downloadQuery;
+        private List<UpdateTransfer> _downloadQueue;
         private int _current;
 
         public override bool StartOperation(UpdateInfo info)
@@ -22,7 +22,7 @@ namespace System.AutoUpdate.Operations
             // Packages always go to the local application data folder, replacing any
             // TemporaryDirectory already set.
             Info.TemporaryDirectory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar;
-            _downloadQuery = new List<UpdateTransfer>();
+            _downloadQueue = new List<UpdateTransfer>();
             foreach (var version in Info.AvailableVersions)
             {
                 version.File.LocalPath = Info.TemporaryDirectory;
@@ -35,7 +35,7 @@ namespace System.AutoUpdate.Operations
 
                 download.TransferProgress += DownloadItemOnTransferProgress;
                 download.TransferCompleted += DownloadItemOnTransferCompleted;
-                _downloadQuery.Add(download);
+                _downloadQueue.Add(download);
             }
             OperationEvent(Core.OperationEvent.Started, this, new OperationEventArgs { UpdateInfo = Info });
 
@@ -55,15 +55,15 @@ namespace System.AutoUpdate.Operations
         {
             do
                 _current++;
-            while (_current < _downloadQuery.Count && _downloadQuery[_current].AvailableSources.Count == 0);
-            if (_current < _downloadQuery.Count)
+            while (_current < _downloadQueue.Count && _downloadQueue[_current].AvailableSources.Count == 0);
+            if (_current < _downloadQueue.Count)
             {
-                _downloadQuery[_current].TransferVersion();
+                _downloadQueue[_current].TransferVersion();
                 return;
             }
 
             var allTransferred = true;
-            foreach (var download in _downloadQuery)
+            foreach (var download in _downloadQueue)
             {
                 if (!download.Version.File.IsTransfered)
                     allTransferred = false;
@@ -77,7 +77,7 @@ namespace System.AutoUpdate.Operations
         private void DownloadItemOnTransferCompleted(object sender, TransferEventArgs args)
         {
             // A transfer that failed on a source and goes on to its next source hasn't finished.
-            var download = _downloadQuery[_current];
+            var download = _downloadQueue[_current];
             if (download.Version.File.IsTransfered || download.AvailableSources.Count == 0)
                 TransferNext();
         }
@@ -85,7 +85,7 @@ namespace System.AutoUpdate.Operations
         private void DownloadItemOnTransferProgress(object sender, TransferEventArgs args)
         {
             long transferredBytes = 0L;
-            foreach (var download in _downloadQuery)
+            foreach (var download in _downloadQueue)
                 transferredBytes += download.TransferredBytes;
 
             // Progress is the sum over all transfers as a percentage of UpdateSize; for example,
