@@ -9,29 +9,29 @@ namespace System.AutoUpdate.Bootstrap
     public class UpdateBootstrap
     {
         /// <summary>
-        /// Accepts params package-file file-to-unpack-name unpack-dir
+        /// Accepts params package-dir file-to-unpack-name unpack-dir
         /// If unpack-dir is not specified the bootstrapper assemlby directory is used
         /// Unpacking process waits until the process of the file to unpack exits before unpack.
         /// </summary>
-        /// <param name="args">package-file file-to-unpack-name unpack-dir</param>
+        /// <param name="args">package-dir file-to-unpack-name unpack-dir</param>
         [STAThread]
         public static void Main(string[] args)
         {
             if (args.Length < 2 || args.Length > 3)
                 return;
 
-            string packageFile = args[0];
+            string packageDir = args[0];
             string targetFile = args[1];
             string targetDir = args.Length == 3 ? args[2] : Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
-            if (!Directory.Exists(packageFile) || !Directory.Exists(targetDir) || !File.Exists(Path.Combine(targetDir, targetFile)))
+            if (!Directory.Exists(packageDir) || !Directory.Exists(targetDir) || !File.Exists(Path.Combine(targetDir, targetFile)))
                 return;
 
             Process process = GetProcessByFilename(targetFile);
             if (process != null)
                 process.WaitForExit();
 
-            string[] files = Directory.GetFiles(packageFile);
+            string[] files = Directory.GetFiles(packageDir);
             foreach (string file in files)
             {
                 if (Path.GetExtension(file) == ".aup")
@@ -72,9 +72,9 @@ namespace System.AutoUpdate.Bootstrap
             if (!basePath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 basePath += Path.DirectorySeparatorChar;
 
-            using (Package myPackage = Package.Open(source, FileMode.Open))
+            using (Package package = Package.Open(source, FileMode.Open))
             {
-                foreach (PackagePart part in myPackage.GetParts())
+                foreach (PackagePart part in package.GetParts())
                 {
                     string destinationFile = Path.GetFullPath(Path.Combine(baseFolder, part.Uri.ToString().Substring(1)));
                     if (!destinationFile.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
