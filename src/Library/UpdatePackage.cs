@@ -99,9 +99,7 @@ namespace System.AutoUpdate.Library
 
         private void CopyRollbackFolder(string originalDir, string packageDir, string rollbackDir)
         {
-            string[] tmp = Directory.GetDirectories(packageDir);
-           
-            foreach (string dir in tmp.Select(Path.GetFileName))
+            foreach (string dir in Directory.GetDirectories(packageDir).Select(Path.GetFileName))
             {
                 if (Directory.Exists(Path.Combine(originalDir, dir)))
                 {
@@ -113,9 +111,7 @@ namespace System.AutoUpdate.Library
 
             }
 
-            tmp = Directory.GetFiles(packageDir);
-
-            foreach (string file in tmp.Select(Path.GetFileName).Where(file => File.Exists(Path.Combine(originalDir, file))))
+            foreach (string file in Directory.GetFiles(packageDir).Select(Path.GetFileName).Where(file => File.Exists(Path.Combine(originalDir, file))))
                 File.Copy(Path.Combine(originalDir, file), Path.Combine(rollbackDir, file));
            
         }

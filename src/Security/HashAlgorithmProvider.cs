@@ -10,13 +10,11 @@ namespace System.AutoUpdate.Security
     {
         public static bool HashFileMatch(string filename, string hash, HashAlgorithmType type)
         {
-            var r = CalculateFileHash(filename, type);
-            return r == hash;
+            return CalculateFileHash(filename, type) == hash;
         }
         public static bool HashTextMatch(string text, string hash, HashAlgorithmType type)
         {
-            var r = CalculateTextHash(text, type);
-            return r == hash;
+            return CalculateTextHash(text, type) == hash;
         }
         public static bool HashFileMatch(UpdateVersionInfo version)
         {
