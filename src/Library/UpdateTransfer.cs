@@ -43,11 +43,11 @@ namespace System.AutoUpdate.Library
             {
                 TransferredBytes = 0;
                 
-                int copyIt = 0;
+                int copy = 0;
                 do
                 {
-                    Version.File.LocalFilename = UpdateVersionInfo.FilenameBuilder.Build(Version, copyIt);
-                    copyIt++;
+                    Version.File.LocalFilename = UpdateVersionInfo.FilenameBuilder.Build(Version, copy);
+                    copy++;
                 }
                 while (File.Exists(Version.File.AbsoluteLocalPath));
 
