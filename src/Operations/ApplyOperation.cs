@@ -30,7 +30,7 @@ namespace System.AutoUpdate.Operations
             // The executable name is given both in the constructor and in OutputAssembly, and
             // GenerateInMemory is set. It is compiled into the current directory as
             // "UpdateBootstrap.exe", the name of the process started below.
-            var p = new CompilerParameters(new[] { "System.dll", "WindowsBase.dll" }, "UpdateBootstrap.exe")
+            var parameters = new CompilerParameters(new[] { "System.dll", "WindowsBase.dll" }, "UpdateBootstrap.exe")
                         {
                             GenerateExecutable = true,
                             MainClass = "System.AutoUpdate.Bootstrap.UpdateBootstrap",
@@ -49,7 +49,7 @@ namespace System.AutoUpdate.Operations
                 using (StreamReader sr = new StreamReader(stream))
                     source = sr.ReadToEnd();
                 var provider = new Microsoft.CSharp.CSharpCodeProvider();
-                var results = provider.CompileAssemblyFromSource(p, source);
+                var results = provider.CompileAssemblyFromSource(parameters, source);
 
                 if (results.Errors.HasErrors)
                 {
