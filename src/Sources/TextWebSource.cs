@@ -38,7 +38,6 @@ namespace System.AutoUpdate.Sources
                 VersionParser = new UpdateVersionParser();
             }
             var result = DownloadString(_uri + _versionCommand).Replace("\n", "").Replace("\r", "").Trim();
-            AvailableVersions.Clear();
 
             if (string.IsNullOrEmpty(result))
             {
