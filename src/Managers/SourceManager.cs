@@ -4,8 +4,7 @@ using System.AutoUpdate.Interfaces;
 namespace System.AutoUpdate.Managers
 {
     /// <summary>
-    /// Instance of this class serves as a manager of repositories. 
-    /// gestors and warehouse.
+    /// Instance of this class serves as a manager of repositories.
     /// </summary>
     public sealed class SourceManager
     {
